@@ -541,7 +541,7 @@ public class AIMove : MonoBehaviour
         if (GameManager.ins.state == GameManager.State.Running)
             moveForward();
         else
-        if (GameManager.ins.state == GameManager.State.GameOver) /// Stop all AI cars when game over
+        if (GameManager.ins.state == GameManager.State.Failed) /// Stop all AI cars when game over
         {
             speed = 0;
             

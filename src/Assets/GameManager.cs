@@ -240,7 +240,15 @@ public class GameManager : MonoBehaviour
 
 		startPoint = GameObject.Find("StartPoint_1");
 
-		randomMission = false;
+		randomMission = PlayerPrefs.GetInt("randomMission", 0) == 1;
+		freeDriving = PlayerPrefs.GetInt("freeDriving", 0) == 1;
+		
+		if (randomMission)
+		{
+			LevelManager.ins.initRandomMission();
+		}
+		
+		getNextBusStop();
 		
 		steeringControl = PlayerPrefs.GetInt("SteeringControl", 0);
 		steerLeftImage = GameObject.Find("SteerLeft").GetComponent<Image>();
@@ -1255,11 +1263,19 @@ public class GameManager : MonoBehaviour
 		setBusVelocity(cruiseSpeed);
 		
 		showBanner();
+		
+		showOneTimeBonus();
 	}
 	
 	void onGameRunning()
 	{
 		timePlayed += Time.deltaTime;
+		
+		if (timerUpdateTime <= Time.time)
+		{
+			timer = Mathf.Max(timer - 1f, 0f);
+			timerUpdateTime = Time.time + 1f;
+		}
 		
 		if (getSpeed() > 5f)
 		{
@@ -1550,6 +1566,13 @@ public class GameManager : MonoBehaviour
 	
 	void getNextBusStop()
 	{
+		currentBusStop = LevelManager.ins.getNextBusStop(currentLevel);
+		bLastBusStop = LevelManager.ins.isLastBusStop(currentLevel);
+		
+		if (currentBusStop == null)
+		{
+			setState(State.Success);
+		}
 	}
 	
 	IEnumerator signalRight()
@@ -1766,7 +1789,7 @@ public class GameManager : MonoBehaviour
 	public void OnSinglePassengerUnLoaded()
 	{
 		Transform body_main = bus.FindChild("body_main");
-		Transform passenger = body_main.FindChild("passenger");
+		Transform passenger = bus.FindChild("Com").FindChild("passenger");
 		if (passenger != null)
 		{
 			Destroy(passenger.gameObject);
@@ -2012,6 +2035,13 @@ public class GameManager : MonoBehaviour
 	
 	public void checkSpeedViolation(int maxSpeed)
 	{
+		if (getSpeed() <= maxSpeed || speedLimitTime > Time.time)
+		{
+			return;
+		}
+		
+		trafficSignViloation("Speed Limit Violation!");
+		speedLimitTime = Time.time + 3f;
 	}
 	
 	public void trafficSignViloation(string msg)

@@ -52,6 +52,8 @@ public class SuccessWindow : MonoBehaviour {
         loadingImage.gameObject.SetActive (false);
         oneHourPlayBonusButton.gameObject.SetActive (false);
         twentyMinutePlayBonusButton.gameObject.SetActive (false);
+        if (GameManager.ins.getTimePlayed () >= 3600) oneHourPlayBonusButton.gameObject.SetActive (true);
+        else if (GameManager.ins.getTimePlayed () >= 1200) twentyMinutePlayBonusButton.gameObject.SetActive (true);
         Color color = new Color (0.0f, 1.0f, 0.0f);
         titleText.color = color;
         titleText.text = "LEVEL COMPLETED!";
