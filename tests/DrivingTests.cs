@@ -158,12 +158,7 @@ public class DrivingTests
     {
         Game.drive(("topScore1", 0), ("topTravelDistance1", 10f));
         Game.run("wait 10");
-        Game.crash();
-        Game.run("wait 2");
-        Game.crash();
-        Game.run("wait 2");
-        Game.crash();
-        Game.run("wait 1.1");
+        Game.wreck();
         Assert.Equal("New Top Score!", Game.text("SuccessDetail"));
         Assert.EndsWith("NEW TOP DISTANCE!", Game.text("TimeBonus"));
         Assert.Equal(Game.gm.score, PlayerPrefs.GetInt("topScore1"));
@@ -178,12 +173,7 @@ public class DrivingTests
         foreach (var (ends, shown) in new[] { (0, false), (2, true) })
         {
             Game.drive(("fullScreenAds", ends));
-            Game.crash();
-            Game.run("wait 2");
-            Game.crash();
-            Game.run("wait 2");
-            Game.crash();
-            Game.run("wait 1.1");
+            Game.wreck();
             Assert.Equal(shown, Game.log.Contains("Ad: interstitial shown"));
             Assert.Equal(shown ? 0 : 1, PlayerPrefs.GetInt("fullScreenAds"));
         }

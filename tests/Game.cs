@@ -57,6 +57,17 @@ static class Game
     public static bool playing(string name) => GameObject.Find(name).GetComponent<AudioSource>().isPlaying;
     public static Transform find(string name) => GameObject.Find(name).transform;
 
+    // three crashes two seconds apart: a full damage bar fails the run, and its score window shows
+    public static void wreck()
+    {
+        crash();
+        run("wait 2");
+        crash();
+        run("wait 2");
+        crash();
+        run("wait 1.1");
+    }
+
     // a car put just ahead of the bus: the bus runs into it, then the car is gone far ahead
     public static void crash()
     {

@@ -54,7 +54,7 @@ public class MenuTests
         Game.start("VehicleSelect");
         Game.run("click Vehicle_1");
         Assert.Equal("VehicleSelect", Engine.sceneName);
-        Assert.False(PlayerPrefs.HasKey("selectedVehicle"));
+        Assert.Equal(-1, PlayerPrefs.GetInt("selectedVehicle", -1));
         Game.run("key Escape");
         Assert.Equal("MainMenu", Engine.sceneName);
         Game.start("VehicleSelect", ("selectedVehicle", 1));

@@ -29,7 +29,7 @@ public sealed class Coroutine : YieldInstruction
 public static partial class Engine
 {
     public static Action<string> log = Console.WriteLine;
-    public static bool loading { get; private set; }
+    static bool loading;
     public static string sceneName { get; private set; } = "";
     public static int sceneIndex { get; private set; } = -1;
 
@@ -481,7 +481,7 @@ public static partial class Engine
 
     // ---- Instantiate: a deep copy of the hierarchy, references into it remapped to the copy
 
-    internal static Object Clone(Object original, bool placed, Vector3 position, Quaternion rotation)
+    internal static Object Clone(Object original, Vector3 position, Quaternion rotation)
     {
         var src = original as GameObject ?? (original as Component)?.gameObject;
         if (src is null)
@@ -494,8 +494,8 @@ public static partial class Engine
         {
             root = Copy(src, null, map);
             root.name = src.name + "(Clone)";
-            root.transform.localPosition = placed ? position : src.transform.position;
-            root.transform.localRotation = placed ? rotation : src.transform.rotation;
+            root.transform.localPosition = position;
+            root.transform.localRotation = rotation;
             foreach (var kv in map)
                 if (kv.Value is Component c && !(c is Transform))
                 {

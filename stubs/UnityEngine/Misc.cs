@@ -77,7 +77,6 @@ public static class PlayerPrefs
     public static void SetInt(string key, int value) => D[key] = value;
     public static void SetFloat(string key, float value) => D[key] = value;
     public static void SetString(string key, string value) => D[key] = value ?? "";
-    public static bool HasKey(string key) => D.ContainsKey(key);
     public static void DeleteAll() => D.Clear();
 
     public static void Save()
@@ -102,7 +101,6 @@ public static class Application
     public static bool quitRequested;
 
     public static int loadedLevel => Engine.sceneIndex;
-    public static string loadedLevelName => Engine.sceneName;
 
     // the switch happens at the end of the current frame
     public static void LoadLevel(string name)
@@ -129,7 +127,7 @@ public static class Application
 
 public static class Screen
 {
-    public static int sleepTimeout, width = 1280, height = 720;
+    public static int sleepTimeout;
 }
 
 public static class SleepTimeout
@@ -142,7 +140,6 @@ public enum KeyCode { None = 0, Escape = 27 }
 public struct Touch
 {
     public Vector2 position;
-    public int fingerId;
 }
 
 // set by the host
@@ -155,7 +152,7 @@ public static class Input
     public static int touchCount => touches.Length;
 
     public static bool GetKey(KeyCode key) => held.Contains(key);
-    public static Touch GetTouch(int index) => new Touch { position = touches[index], fingerId = index };
+    public static Touch GetTouch(int index) => new Touch { position = touches[index] };
 
     public static void SetKey(KeyCode key, bool held)
     {
@@ -171,7 +168,6 @@ public static class Input
 public static class Debug
 {
     public static void Log(object message) => Engine.log(message?.ToString() ?? "Null");
-    public static void LogWarning(object message) => Engine.log("Warning: " + message);
     public static void LogError(object message) => Engine.log("Error: " + message);
 }
 
@@ -183,7 +179,6 @@ public class AudioSource : Behaviour
 {
     float vol = 1;
     public AudioClip clip;
-    public bool loop;
 
     public bool isPlaying { get; private set; }
     public float volume { get => vol; set => vol = Mathf.Clamp01(value); }

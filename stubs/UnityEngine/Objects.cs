@@ -25,9 +25,8 @@ public class Object
     public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
     public override string ToString() => name;
 
-    public static Object Instantiate(Object original) => Engine.Clone(original, false, default, default);
     public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-        Engine.Clone(original, true, position, rotation);
+        Engine.Clone(original, position, rotation);
 
     public static void Destroy(Object obj)
     {
@@ -88,14 +87,6 @@ public sealed class GameObject : Object
             if (c is T t)
                 return t;
         return default;
-    }
-
-    public Component GetComponent(Type type)
-    {
-        foreach (var c in comps)
-            if (type.IsInstanceOfType(c))
-                return c;
-        return null;
     }
 
     public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -169,7 +160,6 @@ public class Component : Object
     public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
     public T GetComponent<T>() => gameObject.GetComponent<T>();
-    public Component GetComponent(Type type) => gameObject.GetComponent(type);
     public bool CompareTag(string tag) => gameObject.CompareTag(tag);
     public void SendMessage(string methodName) => gameObject.SendMessage(methodName);
     public void SendMessage(string methodName, object value) => gameObject.SendMessage(methodName, value);
@@ -205,17 +195,10 @@ public class MonoBehaviour : Behaviour
             if (ReferenceEquals(c.owner, this) && ReferenceEquals(c.e, routine))
                 c.done = true;
     }
-
-    public void StopAllCoroutines()
-    {
-        foreach (var c in Engine.routines)
-            if (ReferenceEquals(c.owner, this))
-                c.done = true;
-    }
 }
 
 // local pose stored; world pose computed from the parents and cached until something above changes
-public class Transform : Component, IEnumerable
+public class Transform : Component
 {
     internal Vector3 lp, ls = Vector3.one, wp, wsc;
     internal Quaternion lr = Quaternion.identity, wr;
@@ -309,10 +292,8 @@ public class Transform : Component, IEnumerable
         return null;
     }
 
-    public Transform Find(string name) => FindChild(name);
     public int childCount => kids.Count;
     public Transform GetChild(int index) => kids[index];
-    public IEnumerator GetEnumerator() => kids.ToArray().GetEnumerator();
 
     public void LookAt(Transform target) => LookAt(target.position);
 

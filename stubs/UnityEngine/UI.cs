@@ -46,7 +46,6 @@ public struct ColorBlock
 public class Selectable : Behaviour
 {
     public ColorBlock colors = new ColorBlock { normalColor = Color.white };
-    public bool interactable = true;
 }
 
 public class Button : Selectable
