@@ -3,9 +3,9 @@ using UnityEngine;
 public class BusController : MonoBehaviour {
 
     public Camera[] cameras;
-    public float topSpeed = 100.0f;
-    public float acceleration = 15.0f;
-    public float brakeForce = 40.0f;
+    private const float TopSpeed = 100.0f;
+    private const float Acceleration = 15.0f;
+    private const float BrakeForce = 40.0f;
 
     private int cameraIndex;
     private int gear = 1;
@@ -48,11 +48,11 @@ public class BusController : MonoBehaviour {
 
         if (accel)
         {
-            velocity.z = Mathf.Clamp(velocity.z + gear * acceleration * Time.deltaTime, -topSpeed, topSpeed);
+            velocity.z = Mathf.Clamp(velocity.z + gear * Acceleration * Time.deltaTime, -TopSpeed, TopSpeed);
         }
         else if (brake)
         {
-            velocity.z = Mathf.MoveTowards(velocity.z, 0, brakeForce * Time.deltaTime);
+            velocity.z = Mathf.MoveTowards(velocity.z, 0, BrakeForce * Time.deltaTime);
         }
 
         rigidbody.velocity = velocity;
