@@ -68,7 +68,7 @@ public static class Scenes
         return g;
     }
 
-    static Transform begin(string scene)
+    static Transform begin()
     {
         Commands.clear();
         canvas = ui("Canvas", null).transform;
@@ -200,7 +200,7 @@ public static class Scenes
 
     static void mainMenu()
     {
-        var c = begin("MainMenu");
+        var c = begin();
         var m = c.gameObject.AddComponent<MainMenuManager>();
         m.loadingImage = img("Loading", c);
         button("Play", c, () => m.levelSelect());
@@ -211,7 +211,7 @@ public static class Scenes
 
     static void vehicleSelect()
     {
-        var c = begin("VehicleSelect");
+        var c = begin();
         var m = c.gameObject.AddComponent<VehicleSelectManager>();
         button("Vehicle_0", c, () => m.selectVehicle(0));
         button("Vehicle_1", c, () => m.selectVehicle(1));
@@ -219,7 +219,7 @@ public static class Scenes
 
     static void levelSelect()
     {
-        var c = begin("LevelSelect");
+        var c = begin();
         var m = c.gameObject.AddComponent<LevelSelectManager>();
         for (int i = 1; i <= 3; i++)
         {
@@ -237,7 +237,7 @@ public static class Scenes
 
     static void level1()
     {
-        var c = begin("Level1");
+        var c = begin();
         node("StartPoint_1", null, 10, 0, 0);
         var lm = node("LevelManager").AddComponent<LevelManager>();
         var irm = node("InfiniteRoadManager").AddComponent<InfiniteRoadManager>();
