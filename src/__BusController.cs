@@ -6,6 +6,7 @@ public class BusController : MonoBehaviour {
     private const float TopSpeed = 100.0f;
     private const float Acceleration = 15.0f;
     private const float BrakeForce = 40.0f;
+    private const float RollingDrag = 10.0f;
 
     private int cameraIndex;
     private int gear = 1;
@@ -53,6 +54,10 @@ public class BusController : MonoBehaviour {
         else if (brake)
         {
             velocity.z = Mathf.MoveTowards(velocity.z, 0, BrakeForce * Time.deltaTime);
+        }
+        else
+        {
+            velocity.z = Mathf.MoveTowards(velocity.z, 0, RollingDrag * Time.deltaTime);
         }
 
         rigidbody.velocity = velocity;

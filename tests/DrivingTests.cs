@@ -70,8 +70,10 @@ public class DrivingTests
         Game.run("press Gas", "wait 2");
         Assert.True(Game.number("Speed") > 70);
         Assert.True(Game.playing("Gas"));
-        Game.run("release Gas", "press Brake", "wait 0.5");
-        Assert.True(Game.number("Speed") < 50);
+        Game.run("release Gas", "wait 1");
+        Assert.InRange(Game.number("Speed"), 50, 65);
+        Game.run("press Brake", "wait 0.5");
+        Assert.True(Game.number("Speed") < 40);
         Assert.True(Game.lit("BrakeLampL"));
         Assert.True(Game.playing("Brake"));
         Game.run("release Brake");
@@ -238,10 +240,12 @@ public class DrivingTests
     public void pauseResumeBackgroundRestartBackAndEscape()
     {
         Game.drive();
-        Game.run("click PauseButton");
+        Game.run("click PauseButton", "wait 3");
         Assert.Equal(GameManager.State.Paused, Game.gm.state);
-        Game.run("click ResumeButton");
+        Assert.Equal(0, Game.bus.rigidbody.velocity.z);
+        Game.run("click ResumeButton", "wait 1");
         Assert.Equal(GameManager.State.Running, Game.gm.state);
+        Assert.Equal(30, Game.number("Speed"));
         Assert.False(Game.shown("ResumeButton"));
         Game.run("suspend");
         Assert.True(Game.shown("ResumeButton"));

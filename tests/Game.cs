@@ -78,13 +78,11 @@ static class Game
         run("wait 0.1");
     }
 
-    // the bus halted on a stop during a pause, as a pause above cruise speed leaves it
+    // paused at cruise speed 15 m before a stop, the bus rolls to a halt on it
     public static void stopAt(float z)
     {
-        run("click PauseButton");
-        bus.position = new Vector3(10, 0, z);
-        bus.rigidbody.velocity = Vector3.zero;
-        run("wait 12");
+        bus.position = new Vector3(10, 0, z - 15);
+        run("click PauseButton", "wait 12");
     }
 
     // serves BusStop1 before the run, then BusStop2 and BusStop3 of level 1
