@@ -132,8 +132,8 @@ public static class Scenes
         node("EndPoint", r, 0, 0, 500);
         if (i % 3 != 0)
             return r;
-        box(node("SpeedLimit", r, 10, 0, 150), 0, 0, 0, 50, 10, 4, true).AddComponent<SpeedLimitManager>().maxSpeed = 60;
-        var l = node("TrafficLight", r, 10, 0, 300);
+        box(node("SpeedLimit", r, 0, 0, 150), 0, 0, 0, 50, 10, 4, true).AddComponent<SpeedLimitManager>().maxSpeed = 60;
+        var l = node("TrafficLight", r, 0, 0, 300);
         var t = l.AddComponent<TrafficLightsEU>();
         t.greenTime = 10;
         t.redTime = 10;
@@ -141,7 +141,7 @@ public static class Scenes
         t.greenLight = node("GreenLight", l, 0, 5, 0).AddComponent<MeshRenderer>();
         var v = box(node("LightViolation", l), 0, 0, 0, 44, 10, 24, true);
         v.AddComponent<LightViolation>();
-        node("Front", v, -30, 0, -5).transform.localEulerAngles = new Vector3(0, 180, 0);
+        node("Front", v, -60, 0, -4).transform.localEulerAngles = new Vector3(0, 180, 0);
         return r;
     }
 

@@ -281,6 +281,7 @@ public class DrivingTests
     public void speedingPastTheSignIsFinedOnceInAFewSeconds()
     {
         Game.drive();
+        Game.bus.position = new Vector3(-8, 0, Game.bus.position.z);
         Game.run("press Gas", "wait 3");
         Assert.Single(Game.log.FindAll(l => l == "WarningText: Speed Limit Violation! / -50 XP, -$10"));
         Assert.Equal(10, Game.gm.trafficViolationMoney);
@@ -291,6 +292,7 @@ public class DrivingTests
     public void runningTheRedLightIsFinedOnceAndFreeDrivingIsNeverFined()
     {
         Game.drive();
+        Game.bus.position = new Vector3(-8, 0, Game.bus.position.z);
         Game.run("wait 16");
         Assert.Single(Game.log.FindAll(l => l == "WarningText: Red Light Violation! / -100 XP, -$30"));
         Assert.Equal(30, Game.gm.trafficViolationMoney);
