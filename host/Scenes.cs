@@ -28,6 +28,8 @@ public static class Scenes
         Engine.AddScene("VehicleSelect", vehicleSelect);
         Engine.AddScene("LevelSelect", levelSelect);
         Engine.AddScene("Level1", level1);
+        Engine.AddScene("Level2", level1);
+        Engine.AddScene("Level3", level1);
 
         passenger = prefab(() => walker("Passenger", null, 0, 0, 0, false));
         roads = Enumerable.Range(0, 9).Select(i => prefab(() => road(i))).ToArray();

@@ -348,9 +348,12 @@ public class DrivingTests
     public void levelsLoadByBuildIndexAndTheLastLevelHasNoNext()
     {
         Game.drive();
-        Game.run("click PauseButton", "click LoadLevel");
-        Assert.Equal(2, Game.log.FindAll(l => l == "Loaded scene Level1").Count);
-        Assert.Equal(1, PlayerPrefs.GetInt("currentLevel"));
+        Game.run("click PauseButton", "click NextLevel");
+        Assert.Equal("Level2", Engine.sceneName);
+        Assert.StartsWith("Level 2", Game.text("LevelText"));
+        Game.run("click StartButton", "click PauseButton", "click LoadLevel");
+        Assert.Equal(2, Game.log.FindAll(l => l == "Loaded scene Level2").Count);
+        Assert.Equal(2, PlayerPrefs.GetInt("currentLevel"));
         Game.drive(("currentLevel", 3));
         Game.run("click PauseButton", "click NextLevel");
         Assert.Single(Game.log.FindAll(l => l == "Loaded scene Level1"));
