@@ -51,13 +51,9 @@ public class BusController : MonoBehaviour {
         {
             velocity.z = Mathf.Clamp(velocity.z + gear * Acceleration * Time.deltaTime, -TopSpeed, TopSpeed);
         }
-        else if (brake)
-        {
-            velocity.z = Mathf.MoveTowards(velocity.z, 0, BrakeForce * Time.deltaTime);
-        }
         else
         {
-            velocity.z = Mathf.MoveTowards(velocity.z, 0, RollingDrag * Time.deltaTime);
+            velocity.z = Mathf.MoveTowards(velocity.z, 0, (brake ? BrakeForce : RollingDrag) * Time.deltaTime);
         }
 
         rigidbody.velocity = velocity;
