@@ -32,6 +32,7 @@ public class AIMove : MonoBehaviour
     private int index;
     private float checkRemoveTime;
     private float checkCollisionTime;
+    private Transform tr;
     private bool closeDrive;
     private float rePositionTime;
 
@@ -569,17 +570,16 @@ public class AIMove : MonoBehaviour
         Vector3 previousPos = transform.position;
         float dist2 = speed * Time.deltaTime;
         transform.position = Vector3.MoveTowards(transform.position, rightLane, dist2);
-        Transform tr = null;
         if (checkCollisionTime < Time.time)
         {
             tr = InfiniteRoadManager.ins.getCollider(transform);
             checkCollisionTime = Time.time + 0.1f; /// Collision Detection frequency
         }
 
-        if (tr != null)
+        if (tr != null || bStop)
         {
             smoothBrake();
-            if ((tr.position - transform.position).magnitude <= 12f + 0)
+            if (tr != null && (tr.position - transform.position).magnitude <= 12f + 0)
             {
                 transform.position = previousPos; /// Fake AI pause and wait for player to avoid collision
             }

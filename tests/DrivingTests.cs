@@ -35,7 +35,7 @@ public class DrivingTests
         car.position = new Vector3(Game.bus.position.x, 1.3f, Game.bus.position.z - 20);
         Game.run("wait 1.5");
         Assert.True(ai.speed < 36);
-        Assert.True(car.position.z > Game.bus.position.z - 20);
+        Assert.InRange(Game.bus.position.z - car.position.z, 10, 20);
         Assert.InRange(car.position.x, -10, 30);
         car.position = new Vector3(car.position.x, 1.3f, Game.bus.position.z - 150);
         Game.run("wait 1.1");
