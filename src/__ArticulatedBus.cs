@@ -53,13 +53,13 @@ public class ArticulatedBus : MonoBehaviour {
 	void Update () {
         if (GameManager.ins == null)
         {
-            rearBody.rigidbody.transform.position = Vector3.Slerp(rearBody.rigidbody.transform.position, rearBodyPosition.position, 60.0f * Time.deltaTime);
+            rearBody.rigidbody.transform.position = Vector3.Lerp(rearBody.rigidbody.transform.position, rearBodyPosition.position, 60.0f * Time.deltaTime);
             rearBody.rigidbody.transform.rotation = Quaternion.Slerp(rearBody.rigidbody.transform.rotation, rearBodyPosition.rotation, 60.0f * Time.deltaTime);
             return;
         }
 
         float spd = GameManager.ins.getSpeed();
-        rearBody.rigidbody.transform.position = Vector3.Slerp(rearBody.rigidbody.transform.position, rearBodyPosition.position, 60.0f * Time.deltaTime);
+        rearBody.rigidbody.transform.position = Vector3.Lerp(rearBody.rigidbody.transform.position, rearBodyPosition.position, 60.0f * Time.deltaTime);
 
         bool bBrake = false;
         if (spd > 1)
@@ -89,7 +89,7 @@ public class ArticulatedBus : MonoBehaviour {
             getAngleDiff(rearBody.rigidbody.transform,
                rearBodyPosition) > 5 && spd > 2 && !bBrake)
         {
-            if (rearBodyPosition.transform.eulerAngles.y > rearBody.rigidbody.transform.eulerAngles.y)
+            if (Mathf.DeltaAngle(rearBody.rigidbody.transform.eulerAngles.y, rearBodyPosition.transform.eulerAngles.y) > 0)
             {
                 rearBody.rigidbody.transform.eulerAngles += new Vector3(0, -10 * Time.deltaTime, 0);
             }

@@ -321,6 +321,10 @@ public class DrivingTests
         Assert.Equal(Game.bus.position.z - 9, rear.position.z, 1);
         Assert.Equal(0, Game.gm.damage);
         Assert.True(Game.lit("BrakeLampL") == rear.FindChild("BrakeLampL").GetComponent<MeshRenderer>().enabled);
+        Game.run("click GearBackward");
+        rear.eulerAngles = new Vector3(0, 352, 0);
+        Game.run("wait 1");
+        Assert.InRange(rear.eulerAngles.y, 340, 351.5f);
         rear.eulerAngles = new Vector3(0, 80, 0);
         Game.run("wait 0.1");
         Assert.Contains("WarningText: Trailer lock!", Game.log);

@@ -15,6 +15,7 @@ public static class Mathf
     public static float Max(float a, float b) => a > b ? a : b;
     public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
     public static float Clamp01(float v) => Clamp(v, 0, 1);
+    public static float DeltaAngle(float current, float target) => ((target - current) % 360 + 540) % 360 - 180;
     public static float MoveTowards(float current, float target, float maxDelta) =>
         Math.Abs(target - current) <= maxDelta ? target : current + Math.Sign(target - current) * maxDelta;
 }
