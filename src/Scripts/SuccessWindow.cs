@@ -64,9 +64,11 @@ public class SuccessWindow : MonoBehaviour {
         moneyFeeText.text = "Traffic violation fines: $" + GameManager.ins.trafficViolationMoney + ", XP " + GameManager.ins.trafficViolationXP;
         xpFeeText.text = string.Empty;
         damageCostText.text = "Damage cost: $" + (int)GameManager.ins.damage * 1;
-        GameManager.ins.money -= (int)GameManager.ins.damage * 1;
-        GameManager.ins.money += (int)GameManager.ins.getTimeLeft() / 3;
-        GameManager.ins.xp += (int)GameManager.ins.getTimeLeft() / 2;
+        if (bshow) {
+            GameManager.ins.money -= (int)GameManager.ins.damage * 1;
+            GameManager.ins.money += (int)GameManager.ins.getTimeLeft() / 3;
+            GameManager.ins.xp += (int)GameManager.ins.getTimeLeft() / 2;
+        }
         balanceText.text = "Balance: $" + (GameManager.ins.savedMoney + GameManager.ins.money) + ", XP " + (GameManager.ins.savedXP + GameManager.ins.xp);
         restartButton.gameObject.SetActive(false);
         if (GameManager.ins.getCurrentLevel() < LevelManager.ins.levelCount)
