@@ -45,7 +45,7 @@ public class LevelManager : MonoBehaviour
             return levelBusStops[0].getLength();
         }
 
-        return levelBusStops[currentLevel - 1].getLength();
+        return levelBusStops[icurrentLevel - 1].getLength();
     }
 
     public int getCurrentBusStopIndex()
