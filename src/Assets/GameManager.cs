@@ -1158,7 +1158,7 @@ public class GameManager : MonoBehaviour
 	{
 		Application.LoadLevel(slevel);
 		
-		currentLevel = Application.loadedLevel - 2;//level begins from 2, after end finish screen
+		currentLevel = int.Parse(slevel.Replace("Level", ""));//scene LevelN plays level N
 		
 		PlayerPrefs.SetInt("currentLevel", currentLevel);
 		PlayerPrefs.Save();
@@ -1294,6 +1294,7 @@ public class GameManager : MonoBehaviour
 			if (bBrake)
 			{
 				bus.SendMessage("stopBrake");
+				bBrake = false;
 			}
 			
 			setBusVelocity(cruiseSpeed);
@@ -2066,7 +2067,7 @@ public class GameManager : MonoBehaviour
 		float speedLeft = Vector3.Dot(bus.rigidbody.velocity, bus.transform.right);
 		
 		float vel = 0f;
-		vel = (speedForward + speedLeft) * 1.5f;
+		vel = speedForward * 1.5f;
 		
 		if (vel < 0)
 		{
