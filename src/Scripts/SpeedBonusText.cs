@@ -7,6 +7,7 @@ public class SpeedBonusText : MonoBehaviour {
     bool status;
     bool blink;
     bool visible;
+    IEnumerator blinker;
     public static SpeedBonusText ins;
 
     // Use this for initialization
@@ -37,12 +38,12 @@ public class SpeedBonusText : MonoBehaviour {
         status = bshow;
         if (bshow && !blink) {
             blink = true;
-            StartCoroutine(blinkText());
+            StartCoroutine(blinker = blinkText());
         }
         else if (!bshow && blink) {
             text.text = string.Empty;
             blink = false;
-            StopCoroutine(blinkText());
+            StopCoroutine(blinker);
         }
     }
 	

@@ -34,7 +34,7 @@ public class StartupWindow : MonoBehaviour {
             titleText.text = string.Empty;
             levelText.text = LevelManager.ins.levelStrings[level];
             levelImage.sprite = LevelManager.ins.levelImages[level];
-            if(levelImage.sprite == null) levelImage.gameObject.SetActive(false);
+            levelImage.gameObject.SetActive(levelImage.sprite != null);
             if (levelText.text == string.Empty) {
                 bshow = false;
                 GameManager.ins.setState (GameManager.State.Started);
