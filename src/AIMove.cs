@@ -14,7 +14,7 @@ public class AIMove : MonoBehaviour
     private Vector3 targetLookAtPoint;
     private float moveTime;
     private float collisionTime;
-    Vector3 rightLane;
+    Vector3 targetLane;
     private float trafficLightsCounter;
     private bool collision;
     private float busLaneTime;
@@ -58,7 +58,7 @@ public class AIMove : MonoBehaviour
         wp = transform.position+transform.forward*5000;
         wpLeft = transform.position + transform.forward * 5000 + transform.right * -200;
         wpRight = transform.position + transform.forward * 5000 + transform.right * 200;
-        rightLane = wp;
+        targetLane = wp;
         checkRemoveTime = 0;
         checkCollisionTime = 0;
         closeDrive = false;
@@ -230,7 +230,7 @@ public class AIMove : MonoBehaviour
     /// </summary>
     private void turnToWayPoint()
     {
-        targetLookAtPoint = rightLane - transform.position;
+        targetLookAtPoint = targetLane - transform.position;
 
         targetLookAtPoint = new Vector3(targetLookAtPoint.x, transform.position.y, targetLookAtPoint.z);
         turnSpeed = 2f;
@@ -312,7 +312,7 @@ public class AIMove : MonoBehaviour
         transform.eulerAngles = new Vector3(transform.eulerAngles.x, 0, transform.eulerAngles.z);
         wp = transform.position + transform.forward * 5000;
         transform.eulerAngles = tmp;
-        rightLane = wp;
+        targetLane = wp;
 
         StartCoroutine(faceForward()); /// Turn it forward
     }
@@ -322,13 +322,13 @@ public class AIMove : MonoBehaviour
     /// </summary>
     private void selectLane()
     {
-        if (transform.position.x > 30 && rightLane == wpRight) /// Too right
+        if (transform.position.x > 30 && targetLane == wpRight) /// Too right
         {
             forceForward();
             transform.position = new Vector3(30, transform.position.y, transform.position.z); /// Move to the right lane
         }
         else
-        if (transform.position.x < -10 && rightLane == wpLeft) /// Too left
+        if (transform.position.x < -10 && targetLane == wpLeft) /// Too left
         {
             forceForward();
             transform.position = new Vector3(-10, transform.position.y, transform.position.z);
@@ -350,7 +350,7 @@ public class AIMove : MonoBehaviour
                 if (transform.position.x < 0 && lane == 3)
                     lane = 2;
 
-            if (rightLane != wp)
+            if (targetLane != wp)
                 lane = 1;
 
             if (lane == 1) /// Right lane
@@ -359,7 +359,7 @@ public class AIMove : MonoBehaviour
                 transform.eulerAngles = new Vector3(transform.eulerAngles.x, 0, transform.eulerAngles.z);
                 wp = transform.position + transform.forward * 5000;
                 transform.eulerAngles = tmp;
-                rightLane = wp;
+                targetLane = wp;
             }
             else
                 if (lane == 2) /// Middle lane
@@ -368,7 +368,7 @@ public class AIMove : MonoBehaviour
                     transform.eulerAngles = new Vector3(transform.eulerAngles.x, 0, transform.eulerAngles.z);
                     wpRight = transform.position + transform.forward * 5000 + transform.right * Random.Range(300f, 600f);
                     transform.eulerAngles = tmp;
-                    rightLane = wpRight;
+                    targetLane = wpRight;
                 }
                 else
                     if (lane == 3) /// Left lane
@@ -377,11 +377,11 @@ public class AIMove : MonoBehaviour
                         transform.eulerAngles = new Vector3(transform.eulerAngles.x, 0, transform.eulerAngles.z);
                         wpLeft = transform.position + transform.forward * 5000 + transform.right * Random.Range(300f, 600f) * -1; ;
                         transform.eulerAngles = tmp;
-                        rightLane = wpLeft;
+                        targetLane = wpLeft;
                     }
         }
 
-        if (rightLane != wp) /// Shorten next bus lane time
+        if (targetLane != wp) /// Shorten next bus lane time
             nextBusLaneTime = Time.time + Random.Range(3f, 6f);
         else 
             nextBusLaneTime = Time.time + Random.Range(3f, 9f);
@@ -416,7 +416,7 @@ public class AIMove : MonoBehaviour
             transform.eulerAngles = new Vector3(transform.eulerAngles.x, 0, transform.eulerAngles.z);
             wp = transform.position + transform.forward * 5000;
             transform.eulerAngles = tmp;
-            rightLane = wp;
+            targetLane = wp;
         }
         else
         if (lane == 2) /// Middle lane
@@ -425,7 +425,7 @@ public class AIMove : MonoBehaviour
             transform.eulerAngles = new Vector3(transform.eulerAngles.x, 0, transform.eulerAngles.z);
             wpRight = transform.position + transform.forward * 5000 + transform.right * 300;
             transform.eulerAngles = tmp;
-            rightLane = wpRight;
+            targetLane = wpRight;
         }
         else
         if (lane == 3) /// Left lane
@@ -434,7 +434,7 @@ public class AIMove : MonoBehaviour
             transform.eulerAngles = new Vector3(transform.eulerAngles.x, 0, transform.eulerAngles.z);
             wpLeft = transform.position + transform.forward * 5000 + transform.right * -300;
             transform.eulerAngles = tmp;
-            rightLane = wpLeft;
+            targetLane = wpLeft;
         }
 
         laneChangeTime = Time.time + 10; /// Avoid frequent lane changes
@@ -498,7 +498,7 @@ public class AIMove : MonoBehaviour
         
         smoothAccel();
 
-        if (Vector3.Distance(rightLane, transform.position) < Time.deltaTime * speed)
+        if (Vector3.Distance(targetLane, transform.position) < Time.deltaTime * speed)
         {
             if (reverse)
                 currentWayPoint--;
@@ -518,7 +518,7 @@ public class AIMove : MonoBehaviour
 
         if (wayPointRotateTime < Time.time)
         {
-            transform.position = Vector3.MoveTowards(transform.position, rightLane, dist);
+            transform.position = Vector3.MoveTowards(transform.position, targetLane, dist);
             collisionTime = 0;
         }
 
@@ -569,7 +569,7 @@ public class AIMove : MonoBehaviour
         /// Collision detection
         Vector3 previousPos = transform.position;
         float dist2 = speed * Time.deltaTime;
-        transform.position = Vector3.MoveTowards(transform.position, rightLane, dist2);
+        transform.position = Vector3.MoveTowards(transform.position, targetLane, dist2);
         if (checkCollisionTime < Time.time)
         {
             tr = InfiniteRoadManager.ins.getCollider(transform);
@@ -607,7 +607,7 @@ public class AIMove : MonoBehaviour
         transform.eulerAngles = new Vector3(transform.eulerAngles.x, 0, transform.eulerAngles.z);
         wpLeft = transform.position + transform.forward * 5000 + transform.right * (-300);
         transform.eulerAngles = tmp;
-        rightLane = wpLeft;
+        targetLane = wpLeft;
     }
 
     /// <summary>
@@ -619,7 +619,7 @@ public class AIMove : MonoBehaviour
         transform.eulerAngles = new Vector3(transform.eulerAngles.x, 0, transform.eulerAngles.z);
         wpRight = transform.position + transform.forward * 5000 + transform.right * (300);
         transform.eulerAngles = tmp;
-        rightLane = wpRight;
+        targetLane = wpRight;
     }
 
     /// <summary>

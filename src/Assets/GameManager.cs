@@ -1849,7 +1849,7 @@ public class GameManager : MonoBehaviour
 		passenger.parent = com;
 	}
 	
-	public void busStopStay(BusStopManager ins, Transform spot)
+	public void busStopStay(BusStopManager busStopManager, Transform spot)
 	{
 		if (canLoadPassenger == true)
 		{
@@ -1858,7 +1858,7 @@ public class GameManager : MonoBehaviour
 			return;
 		}
 		
-		currentBusStopManager = ins;
+		currentBusStopManager = busStopManager;
 		
 		parkingSpots = 1;
 		
@@ -1890,7 +1890,7 @@ public class GameManager : MonoBehaviour
 		}
 	}
 	
-	public void busStopEnter(BusStopManager ins, Transform spot)
+	public void busStopEnter(BusStopManager busStopManager, Transform spot)
 	{
 		if (canLoadPassenger == true)
 		{
@@ -1899,7 +1899,7 @@ public class GameManager : MonoBehaviour
 			return;
 		}
 		
-		currentBusStopManager = ins;
+		currentBusStopManager = busStopManager;
 		
 		if (spot.name.Equals("ParkingSpot1"))
 		{

@@ -71,22 +71,22 @@ public class InfiniteRoadManager : MonoBehaviour
     public void initRoads(int ilevel)
     {
         Vector3 nextpos = GameObject.Find("StartPoint_1").transform.position;
-        int inpca = 0;
+        int firstRoadIndex = 0;
 
         switch (ilevel) {
             case 2:
-                inpca = 3;
+                firstRoadIndex = 3;
                 break;
             case 3:
-                inpca = 6;
+                firstRoadIndex = 6;
                 break;
             default:
-                inpca = 0;
+                firstRoadIndex = 0;
                 break;
         }
 
         int oldIndex = 0;
-        int index = inpca;
+        int index = firstRoadIndex;
         Transform go = (Transform)Instantiate(roadPrefabs[index], nextpos, roadPrefabs[index].rotation);
         numRoads = 1;
         roadIndex = 0;
@@ -95,7 +95,7 @@ public class InfiniteRoadManager : MonoBehaviour
 
         nextpos = roads[oldIndex].FindChild("EndPoint").position;
         oldIndex = 1;
-        index = inpca + 1;
+        index = firstRoadIndex + 1;
         go = (Transform)Instantiate(roadPrefabs[index], nextpos, roadPrefabs[index].rotation);
         numRoads = 2;
         roadIndex = 1;
@@ -104,7 +104,7 @@ public class InfiniteRoadManager : MonoBehaviour
 
         nextpos = roads[oldIndex].FindChild("EndPoint").position;
         oldIndex = 2;
-        index = inpca + 2;
+        index = firstRoadIndex + 2;
         go = (Transform)Instantiate(roadPrefabs[index], nextpos, roadPrefabs[index].rotation);
         numRoads = 3;
         roadIndex = 2;
@@ -182,21 +182,21 @@ public class InfiniteRoadManager : MonoBehaviour
         }
 
         int ilevel = GameManager.ins.getCurrentLevel();
-        int inpca = 0;
+        int firstRoadIndex = 0;
 
         switch (ilevel) {
             case 2:
-                inpca = 3;
+                firstRoadIndex = 3;
                 break;
             case 3:
-                inpca = 6;
+                firstRoadIndex = 6;
                 break;
             default:
-                inpca = 0;
+                firstRoadIndex = 0;
                 break;
         }
 
-        int index = Random.Range(inpca, inpca + 3);
+        int index = Random.Range(firstRoadIndex, firstRoadIndex + 3);
         Transform go = (Transform)Instantiate(roadPrefabs[index], pos, roadPrefabs[index].rotation);
         numRoads++;
         go.GetComponent<RoadManager>().index = roadIndex;
@@ -308,9 +308,9 @@ public class InfiniteRoadManager : MonoBehaviour
             return;
         }
 
-        int itemps = 1;
+        int spawnCount = 1;
 
-        for (int j = 0; j < itemps; j++)
+        for (int j = 0; j < spawnCount; j++)
         {
             for (int i = 0; i < cars.Length; i++)
             {

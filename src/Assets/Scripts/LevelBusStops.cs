@@ -32,18 +32,18 @@ public class LevelBusStops
     {
         busStops = new Transform[5];
 
-        int rnrs = Random.Range(1, 77);
-        busStops[0] = GameObject.Find("BusStop" + rnrs.ToString()).transform;
+        int busStopNumber = Random.Range(1, 77);
+        busStops[0] = GameObject.Find("BusStop" + busStopNumber.ToString()).transform;
 
         for (int j = 1; j < 5; j++)
         {
-            rnrs += Random.Range(3, 8);
+            busStopNumber += Random.Range(3, 8);
 
-            if (rnrs > 76) {
-                rnrs = 1;
+            if (busStopNumber > 76) {
+                busStopNumber = 1;
             }
 
-            busStops[j] = GameObject.Find("BusStop" + rnrs.ToString()).transform;
+            busStops[j] = GameObject.Find("BusStop" + busStopNumber.ToString()).transform;
         }
     }
 }
