@@ -375,7 +375,7 @@ public class AIMove : MonoBehaviour
                     {
                         var tmp = transform.eulerAngles;
                         transform.eulerAngles = new Vector3(transform.eulerAngles.x, 0, transform.eulerAngles.z);
-                        wpLeft = transform.position + transform.forward * 5000 + transform.right * Random.Range(300f, 600f) * -1; ;
+                        wpLeft = transform.position + transform.forward * 5000 + transform.right * Random.Range(300f, 600f) * -1;
                         transform.eulerAngles = tmp;
                         targetLane = wpLeft;
                     }
@@ -579,7 +579,7 @@ public class AIMove : MonoBehaviour
         if (tr != null || bStop)
         {
             smoothBrake();
-            if (tr != null && (tr.position - transform.position).magnitude <= 12f + 0)
+            if (tr != null && (tr.position - transform.position).magnitude <= 12f)
             {
                 transform.position = previousPos; /// Fake AI pause and wait for player to avoid collision
             }

@@ -104,8 +104,7 @@ public class ArticulatedBus : MonoBehaviour {
 
     private float getAngleDiff(Transform t1, Transform t2)
     {
-        float angle = Quaternion.Angle(t1.rotation, t2.rotation);
-        return angle;
+        return Quaternion.Angle(t1.rotation, t2.rotation);
     }
 
     void FixedUpdate()

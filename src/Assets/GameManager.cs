@@ -314,9 +314,7 @@ public class GameManager : MonoBehaviour
 	
 	void initBanner()
 	{
-		string bannerId = string.Empty;
-		
-		bannerId = androidBannerID;
+		string bannerId = androidBannerID;
 		
 		// Create a 320x50 banner at the bottom of the screen.
 		bannerView = new BannerView(bannerId, AdSize.Banner, AdPosition.Bottom);
@@ -349,9 +347,7 @@ public class GameManager : MonoBehaviour
 	
 	public void initInterstitial()
 	{
-		string interstitialId = string.Empty;
-		
-		interstitialId = androidInterstitialID;
+		string interstitialId = androidInterstitialID;
 
 		// Initialize an InterstitialAd.
 		interstitial = new InterstitialAd(interstitialId);
@@ -1789,7 +1785,6 @@ public class GameManager : MonoBehaviour
 	
 	public void OnSinglePassengerUnLoaded()
 	{
-		Transform body_main = bus.FindChild("body_main");
 		Transform passenger = bus.FindChild("Com").FindChild("passenger");
 		if (passenger != null)
 		{
@@ -2064,10 +2059,8 @@ public class GameManager : MonoBehaviour
 	public float getSpeed()
 	{
 		float speedForward = Vector3.Dot(bus.rigidbody.velocity, bus.transform.forward);
-		float speedLeft = Vector3.Dot(bus.rigidbody.velocity, bus.transform.right);
 		
-		float vel = 0f;
-		vel = speedForward * 1.5f;
+		float vel = speedForward * 1.5f;
 		
 		if (vel < 0)
 		{

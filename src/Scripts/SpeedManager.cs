@@ -17,6 +17,6 @@ public class SpeedManager : MonoBehaviour {
 
     // Update is called once per frame
     void Update () {
-        text.text = string.Empty + string.Format ("{0:0.}", GameManager.ins.getSpeed ());
+        text.text = string.Format ("{0:0.}", GameManager.ins.getSpeed ());
     }
 }

@@ -63,9 +63,9 @@ public class SuccessWindow : MonoBehaviour {
         timeBonusText.text = "Time bonus: $" + (int)(GameManager.ins.getTimeLeft() / 3) + ", XP " + (int)(GameManager.ins.getTimeLeft() / 2);
         moneyFeeText.text = "Traffic violation fines: $" + GameManager.ins.trafficViolationMoney + ", XP " + GameManager.ins.trafficViolationXP;
         xpFeeText.text = string.Empty;
-        damageCostText.text = "Damage cost: $" + (int)GameManager.ins.damage * 1;
+        damageCostText.text = "Damage cost: $" + (int)GameManager.ins.damage;
         if (bshow) {
-            GameManager.ins.money -= (int)GameManager.ins.damage * 1;
+            GameManager.ins.money -= (int)GameManager.ins.damage;
             GameManager.ins.money += (int)GameManager.ins.getTimeLeft() / 3;
             GameManager.ins.xp += (int)GameManager.ins.getTimeLeft() / 2;
         }

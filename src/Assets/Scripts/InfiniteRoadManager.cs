@@ -373,8 +373,7 @@ public class InfiniteRoadManager : MonoBehaviour
                 continue;
             }
 
-            a = tmp;
-            return a;
+            return tmp;
         }
 
         Transform t = GameManager.ins.getBus();

@@ -35,7 +35,7 @@ public class LevelBusStops
         int busStopNumber = Random.Range(1, 77);
         busStops[0] = GameObject.Find("BusStop" + busStopNumber.ToString()).transform;
 
-        for (int j = 1; j < 5; j++)
+        for (int j = 1; j < busStops.Length; j++)
         {
             busStopNumber += Random.Range(3, 8);
 

@@ -117,7 +117,7 @@ public class MiniMapManager : MonoBehaviour
         }
 
         //##### MINI MAP ROTATION
-        miniMapImage.rectTransform.eulerAngles = new Vector3(miniMapImage.rectTransform.eulerAngles.x, miniMapImage.rectTransform.eulerAngles.y, bus.eulerAngles.y * 1);
+        miniMapImage.rectTransform.eulerAngles = new Vector3(miniMapImage.rectTransform.eulerAngles.x, miniMapImage.rectTransform.eulerAngles.y, bus.eulerAngles.y);
 
         //##### MINI BUS + BUS STOP POS
         Transform currentBusStop = GameManager.ins.getCurrentBusStop();
